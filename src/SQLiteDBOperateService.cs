@@ -19,6 +19,14 @@ namespace GalriNia.DataBase
         private readonly IDBService<SQLiteConnection> _dBService = new SQLiteDBService();
 
         /// <summary>
+        /// 下划线列名（如 product_id）映射到同名字段（ProductId）
+        /// </summary>
+        static SQLiteDBOperateService()
+        {
+            DefaultTypeMap.MatchNamesWithUnderscores = true;
+        }
+
+        /// <summary>
         /// 初始化数据库
         /// </summary>
         /// <param name="databaseFolder">数据库存储目录</param>
