@@ -71,7 +71,7 @@ namespace GalriNia.DataBase
                 }
                 catch (Exception ex)
                 {
-                    return DbResponse<int>.CreateError(DbErrorCode.InsertFailed, "数据查询异常", ex);
+                    return DbResponse<int>.CreateError(DbErrorCode.QueryFailed, "数据查询异常", ex);
                 }
             }
         }
@@ -88,9 +88,9 @@ namespace GalriNia.DataBase
                 try
                 {
 
-                    // PageSize must be at least 1; PageIndex is treated as one-based in the offset
+                    // PageSize and PageIndex must be at least 1; PageIndex is one-based in the offset
                     // below.
-                    if (queryModel.PageSize < 1 || queryModel.PageIndex < 0)
+                    if (queryModel.PageSize < 1 || queryModel.PageIndex < 1)
                     {
                         return DbResponse<QueryDataList<TestProduct>>.CreateError(DbErrorCode.InvalidParameter, "分页参数错误");
                     }

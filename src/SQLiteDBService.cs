@@ -25,8 +25,9 @@ namespace GalriNia.DataBase
         public async Task<SQLiteConnection> GetConnection()
         {
             // Uses the path set by InitializeDB, so that must run first; each call opens a new
-            // connection that the caller must dispose.
-            string connectionString = $"Data Source={_databasePath};Version=3;";
+            // connection that the caller must dispose. Foreign keys are a per-connection setting,
+            // so every connection turns them on.
+            string connectionString = $"Data Source={_databasePath};Version=3;Foreign Keys=True;";
             var connection = new SQLiteConnection(connectionString);
             await connection.OpenAsync();
             return connection;
@@ -40,6 +41,7 @@ namespace GalriNia.DataBase
         /// <param name="scriptPath">建库脚本路径</param>
         public async Task<DbResponse> InitializeDB(string databaseFolder, string databaseName, string scriptPath)
         {
+            bool created = false;
             try
             {
                 // The path is kept even if a later step fails, so GetConnection still points at
@@ -51,10 +53,12 @@ namespace GalriNia.DataBase
                     Directory.CreateDirectory(databaseFolder);
                 }
                 // The script runs only when the file is first created; an existing database file
-                // is used as is and the script is not run again.
+                // is used as is and the script is not run again. If the script fails, the new file
+                // is deleted, so the next call runs it again.
                 if (!File.Exists(_databasePath))
                 {
                     SQLiteConnection.CreateFile(_databasePath);
+                    created = true;
                     using (var connection = await this.GetConnection())
                     {
                         var script = File.ReadAllText(_scriptPath);
@@ -73,6 +77,10 @@ namespace GalriNia.DataBase
             }
             catch (Exception ex)
             {
+                if (created)
+                {
+                    File.Delete(_databasePath);
+                }
                 return DbResponse.CreateError(DbErrorCode.DBConnectionError, ex.Message);
             }
         }

@@ -56,9 +56,12 @@ namespace GalriNia.DataBase.Tests
             var again = await NewService(folder);
             Assert.Equal(1, (await again.GetProductTestCount("SN1")).Data);
 
-            var missing = await new SQLiteDBOperateService().InitializeDB(NewFolder(), "test.db", Path.Combine(folder, "none.sql"));
+            var failedFolder = NewFolder();
+            var missing = await new SQLiteDBOperateService().InitializeDB(failedFolder, "test.db", Path.Combine(folder, "none.sql"));
             Assert.False(missing.Success);
             Assert.Equal(DbErrorCode.DBConnectionError, missing.ErrorCode);
+            var retried = await NewService(failedFolder);
+            Assert.True((await retried.AddTestData(Product("SN1", Run(1, 1)))).Success);
         }
 
         [Fact]
