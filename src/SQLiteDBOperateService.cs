@@ -307,7 +307,7 @@ namespace GalriNia.DataBase
 
 
                     // 插入测试数据
-                    foreach (var testDatas in testProductWithData.TestDatas)
+                    foreach (var testData in testProductWithData.TestDatas)
                     {
                         // 插入测试数据主表
                         var testDataId = await conn.ExecuteScalarAsync<int>(
@@ -319,13 +319,13 @@ namespace GalriNia.DataBase
                         {
                             GuidId = Guid.NewGuid().ToString(),
                             ProductId = productId,
-                            StartTime = testDatas.MainData.StartTime,
-                            TestTime = testDatas.MainData.TestTime,
-                            TestResult = testDatas.MainData.TestResult,
-                            StationNumber = testDatas.MainData.StationNumber
+                            StartTime = testData.MainData.StartTime,
+                            TestTime = testData.MainData.TestTime,
+                            TestResult = testData.MainData.TestResult,
+                            StationNumber = testData.MainData.StationNumber
                         }, transaction);
                         // 插入明细
-                        var details = testDatas.Details.Select(d => new
+                        var details = testData.Details.Select(d => new
                         {
                             TestDataId = testDataId,
                             d.TestNumber,
